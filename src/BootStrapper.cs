@@ -1,10 +1,8 @@
 using Nancy;
 using Nancy.Bootstrapper;
 using Nancy.Conventions;
-using Nancy.Security;
 using Nancy.Session;
 using System.Security.Claims;
-using Nancy.Helpers;
 using Mongoose.Common;
 using SxL.Common;
 
