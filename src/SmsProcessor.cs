@@ -218,6 +218,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                     if (item.PhoneNumber == message.Sender)
                     {
                         item.MuteUntil = date;
+                        SaveUserInfo(Personnel);
                         HelperMethods.SendMessage(SmsGatewayAddress, SmsGatewayUserName, SmsGatewayPassword, "Alarms Halted for " + m_minutes + " minutes to this number", message.Sender.RemoveSpaces());
                         break;
                     }
@@ -233,6 +234,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                     if (item.PhoneNumber == message.Sender)
                     {
                         item.StopUntil = date;
+                        SaveUserInfo(Personnel);
                         HelperMethods.SendMessage(SmsGatewayAddress, SmsGatewayUserName, SmsGatewayPassword, "Alarms stopped for this number, until " + date.ToString(), message.Sender.RemoveSpaces());
                         break;
                     }
@@ -246,6 +248,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                     if (item.PhoneNumber == message.Sender)
                     {
                         item.StopUntil = DateTime.Now;
+                        SaveUserInfo(Personnel);
                         HelperMethods.SendMessage(SmsGatewayAddress, SmsGatewayUserName, SmsGatewayPassword, "Alarms will be resumed", message.Sender.RemoveSpaces());
                         break;
                     }
