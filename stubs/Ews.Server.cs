@@ -54,11 +54,6 @@ namespace Mongoose.Ews.Server.Data
             get { return Server.ContainerItems; }
         }
 
-        public IEnumerable<EwsValueItem> ValueItems
-        {
-            get { return Server.ValueItems; }
-        }
-
         public static EwsServerDataAdapter ConnectExisting(string name, string userName, string password)
         {
             EwsServer server;
