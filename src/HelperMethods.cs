@@ -5,6 +5,7 @@ using Mongoose.Process.Ews;
 using SxL.Common;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -15,9 +16,8 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
     {
         public static string MakeHttpRequest(string url)
         {
-            ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) => { return true; };
-
             HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
+            request.ServerCertificateValidationCallback = (sender, cert, chain, sslPolicyErrors) => { return true; };
             request.Method = "Get";
             request.KeepAlive = false;
             request.Timeout = 5000;
@@ -46,7 +46,8 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
         {
 
             List<string> ListToNotify = new List<string>();
-            string dateStr = DateTime.Now.ToString("dd/MM/yyyy");
+            CultureInfo culture = CultureInfo.GetCultureInfo("en-GB");
+            string dateStr = DateTime.Now.ToString("dd/MM/yyyy", culture);
             string dayNow = DateTime.Now.DayOfWeek.ToString();
             DateTime currentTime = DateTime.Now;
 
@@ -78,8 +79,9 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                                     string scheduleStart = dateStr + " " + schedule.Start + ":00";
                                     string scheduleEnd = dateStr + " " + schedule.End + ":59";
 
-                                    DateTime startTime = DateTime.Parse(scheduleStart);
-                                    if (DateTime.Parse(scheduleEnd) > currentTime && startTime < currentTime)
+                                    DateTime startTime, endTime;
+                                    if (DateTime.TryParse(scheduleStart, culture, DateTimeStyles.None, out startTime) && DateTime.TryParse(scheduleEnd, culture, DateTimeStyles.None, out endTime)
+                                        && endTime > currentTime && startTime < currentTime)
                                     {
 
                                         ListToNotify.Add(user.PhoneNumber);
@@ -109,14 +111,12 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
             {
                 string MessageReceived = MakeHttpRequest(url);
 
-                MessageReceived= MessageReceived.Replace("\n", ",");
-
                 if (MessageReceived == "")
                     return message;
 
                 Logger.LogDebug(LogCategory.Processor, "Response from SMS Device when reading message was: " + MessageReceived);
 
-                string[] SMS = MessageReceived.Split(',');
+                string[] SMS = MessageReceived.Split('\n');
 
                 message.Index = SMS[0].Replace("Index: ", "");
                 message.Date = SMS[1].Replace("Date: ", "");
@@ -186,7 +186,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
             }
 
             string textMessage = Uri.EscapeDataString(message);
-            string url = "https://" + deviceIp + "/cgi-bin/sms_send?username=" + username + "&password=" + password + "&number=" + contactNumber + "&text=" + textMessage;
+            string url = "https://" + deviceIp + "/cgi-bin/sms_send?username=" + username + "&password=" + password + "&number=" + Uri.EscapeDataString(contactNumber) + "&text=" + textMessage;
 
             try
             {              

@@ -121,11 +121,12 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                             }
                             Logger.LogDebug(LogCategory.Processor, "Alarm to sms send: " + item.Message);
 
+                            bool sent = mobilesToSend.Count == 0;
                             foreach (var mobile in mobilesToSend)
                             {
-                                AlarmSendHandler(item, mobile);
+                                sent = AlarmSendHandler(item, mobile) || sent;
                             }
-                            item.MessageSent = true;
+                            item.MessageSent = sent;
                         }
                     }
                 }
@@ -158,8 +159,6 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                 {
                     Logger.LogError(LogCategory.Processor, "Failed when trying to read SMS, Mayabe unable to connect to gateway");
                     Logger.LogError(LogCategory.Processor, e);
-                    
-                    throw;
                 }
 
                 ProcessorValueSource = MongooseObjectFactory.Current.GetInstance<IProcessorValueDataSource>();
@@ -182,7 +181,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                 Int32.TryParse(ID, out Id);
                 var ack_Alarm = alarms.AlarmsJson.FirstOrDefault(x => x.AcknowledgeId == Id);
 
-                if (ack_Alarm != null)
+                if (ack_Alarm != null && (message.Sender == Personnel.GlobalPhoneNumber || Personnel.UsersModel.Any(x => x.PhoneNumber == message.Sender)))
                 {
                     string Id1 = ack_Alarm.Id;
                     string[] alarm_to_ack_ids = { Id1 };

@@ -10,6 +10,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 using static BRARETIA.TeltonikaSMSAlarmConnector.Tests.StandIns;
 
@@ -25,9 +26,12 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector.Tests
             SaveStaff("07700900999", OnDuty("07700900001", 0, 500), OnDuty("07700900002", 600, 1000));
             RaiseAlarm("BLR-1", "Active", 100, "Boiler lockout");
             var from = Outbox().Length;
-            using (new RunningProcessor())
+            using (var running = new RunningProcessor())
             {
+                running.Processor.SmsGatewayPassword = "refused";
                 RaiseAlarm("AHU-7", "Active", 100, "Supply fan failed");
+                Thread.Sleep(7000);
+                running.Processor.SmsGatewayPassword = "admin01";
                 Assert.True(WaitForSms(from, "07700900001: Alert: Supply fan failed ID:AHU-7 ( To Acknowledge, reply with ack"));
                 Assert.True(WaitForSms(from, "07700900999: Alert: Supply fan failed"));
                 RaiseAlarm("AHU-7", "Reset", 100, "Supply fan failed");
@@ -40,7 +44,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector.Tests
         }
 
         [Fact]
-        public void AckReplyAcknowledgesTheAlarmInEcoStruxure()
+        public void AckReplyFromStaffAcknowledgesTheAlarmInEcoStruxure()
         {
             SaveStaff(null, OnDuty("07700900001", 0, 500));
             var from = Outbox().Length;
@@ -49,12 +53,18 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector.Tests
                 RaiseAlarm("CH-3", "Active", 200, "Chiller trip");
                 Assert.True(WaitForSms(from, "Chiller trip"));
                 var ackId = Regex.Match(Outbox().Substring(from), @"Chiller trip .*reply with ack(\d+)").Groups[1].Value;
+                TextIn("+447700900555", "Ack " + ackId);
+                Assert.True(WaitForSms(from, "07700900555: Could not ackonowledge ID:" + ackId));
+                Assert.Equal(EwsAlarmStateEnum.Active, StateAtSource("CH-3"));
+                TextIn("+447700900001", "halt soon");
                 TextIn("+447700900001", "Ack " + ackId);
                 Assert.True(WaitForSms(from, "07700900001: Alarm Acknowledged successfully"));
+                TextIn("+447700900001", "Thanks, stop");
+                Assert.True(WaitForSms(from, "07700900001: Alarms stopped for this number"));
             }
-            var alarm = new AlarmItemReader { Address = AlarmSource, PriorityTo = 1000 }.ReadData().DataRead.Single(x => x.SourceId == "CH-3");
-            Assert.Equal(EwsAlarmStateEnum.Acknowledged, alarm.State);
+            Assert.Equal(EwsAlarmStateEnum.Acknowledged, StateAtSource("CH-3"));
             Assert.Equal("", HelperMethods.MakeHttpRequest(Gateway + "/cgi-bin/sms_list?username=admin&password=admin01"));
+            Assert.Null(ServicePointManager.ServerCertificateValidationCallback);
         }
 
         [Fact]
@@ -75,6 +85,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector.Tests
         [Fact]
         public void AckReplyAnswersWhenTheAlarmIsUnknownOrItsAcknowledgementFails()
         {
+            SmsProcessor.Personnel = new PersonnelModel { GlobalPhoneNumber = "07700900001" };
             var alarms = new Alarms { AlarmsJson = { new Alarm { Id = "no-such-id", AcknowledgeId = 4, State = EwsAlarmStateEnum.Active } } };
             var from = Outbox().Length;
             Reply("ack 9", alarms);
@@ -121,6 +132,11 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector.Tests
             Reply("Yes", alarms);
             Assert.True(WaitForSms(from, "07700900001: Alert: Zone 6 alarm"));
             Assert.Equal(6, Regex.Matches(Outbox().Substring(from), "Alert: Zone").Count);
+        }
+
+        private static EwsAlarmStateEnum StateAtSource(string sourceId)
+        {
+            return new AlarmItemReader { Address = AlarmSource, PriorityTo = 1000 }.ReadData().DataRead.Single(x => x.SourceId == sourceId).State;
         }
 
         private void Reply(string text, Alarms alarms)

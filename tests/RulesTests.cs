@@ -5,6 +5,7 @@ using Mongoose.Process.Ews;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -75,6 +76,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector.Tests
             {
                 UsersModel =
                 {
+                    OnDuty("07700900008", 0, 100, null, "soon"),
                     OnDuty("07700900001", 10, 50),
                     OnDuty("07700900002", 60, 100),
                     muted,
@@ -84,8 +86,17 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector.Tests
                     OnDuty("07700900007", 0, 100, null, "23:59")
                 }
             };
-            Assert.Equal(new[] { "07700900001", "07700900007" }, HelperMethods.GetactiveUsers(staff, 50));
-            Assert.Equal(new[] { "07700900002", "07700900007" }, HelperMethods.GetactiveUsers(staff, 60));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                Assert.Equal(new[] { "07700900001", "07700900007" }, HelperMethods.GetactiveUsers(staff, 50));
+                Assert.Equal(new[] { "07700900002", "07700900007" }, HelperMethods.GetactiveUsers(staff, 60));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -24,7 +24,6 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector.Tests
 
         public StandIns()
         {
-            ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, errors) => true;
             var script = Path.Combine(Path.GetDirectoryName(typeof(StandIns).Assembly.Location), "standins.py");
             _servers = Process.Start(new ProcessStartInfo("python3", script + " --gateway-port 18443 --ews-port 18095") { UseShellExecute = false });
             Assert.True(WaitFor(() => HelperMethods.MakeHttpRequest(Gateway + "/outbox") != null));
@@ -37,12 +36,12 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector.Tests
 
         public static string Outbox()
         {
-            return new WebClient().DownloadString(Gateway + "/outbox");
+            return HelperMethods.MakeHttpRequest(Gateway + "/outbox");
         }
 
         public static void TextIn(string sender, string text)
         {
-            new WebClient().DownloadString(Gateway + "/inbox/add?sender=" + Uri.EscapeDataString(sender) + "&text=" + Uri.EscapeDataString(text));
+            HelperMethods.MakeHttpRequest(Gateway + "/inbox/add?sender=" + Uri.EscapeDataString(sender) + "&text=" + Uri.EscapeDataString(text));
         }
 
         public static void RaiseAlarm(string sourceId, string state, int priority, string message)
@@ -86,12 +85,12 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector.Tests
     // The processor as the example program sets it up, run as the host runs it until disposed.
     public sealed class RunningProcessor : IDisposable
     {
-        private readonly SmsProcessor _processor = Program.Configure(StandIns.Settings, new List<ValidationResult>());
+        public readonly SmsProcessor Processor = Program.Configure(StandIns.Settings, new List<ValidationResult>());
         private readonly Task _run;
 
         public RunningProcessor()
         {
-            _run = Task.Run(() => _processor.Execute());
+            _run = Task.Run(() => Processor.Execute());
             Assert.True(StandIns.WaitFor(EwsServerAnswers));
             Thread.Sleep(2000);
         }
@@ -111,9 +110,9 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector.Tests
 
         public void Dispose()
         {
-            _processor.Cancel();
+            Processor.Cancel();
             _run.Wait();
-            _processor.Dispose();
+            Processor.Dispose();
         }
     }
 }
