@@ -351,7 +351,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                             {
                                 current.State = alarm.State;
                                 current.Id = alarm.Id;
-                                current.OccuranceIime = alarm.Occurrence;
+                                current.OccurrenceTime = alarm.Occurrence;
                                 current.Acknowledgeable = alarm.Acknowledgeable;
                                 current.Message = alarm.Message;
                                 current.TransitionTime = alarm.Transition;
@@ -376,7 +376,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                     var item = new Objects.Alarm();
                     item.State = alarm.State;
                     item.Id = alarm.Id;
-                    item.OccuranceIime = alarm.Occurrence;
+                    item.OccurrenceTime = alarm.Occurrence;
                     item.Acknowledgeable = alarm.Acknowledgeable;
                     item.Message = alarm.Message;
                     item.TransitionTime = alarm.Transition;

@@ -14,7 +14,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector.Objects
         public EwsAlarmAcknowledgeableEnum Acknowledgeable { get; set; }
         public string Message { get; set; }
         public DateTime TransitionTime { get; set; }
-        public DateTime OccuranceIime { get; set; }
+        public DateTime OccurrenceTime { get; set; }
         public int AcknowledgeId { get; set; }
         public int Priority { get; set; }
         public bool MessageSent { get; set; }
