@@ -42,7 +42,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
         }
         
 
-        public static List<string> GetactiveUsers(PersonnelModel personnel, int alarmPriority)
+        public static List<string> GetActiveUsers(PersonnelModel personnel, int alarmPriority)
         {
 
             List<string> ListToNotify = new List<string>();

@@ -113,7 +113,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                     {
                         if (!item.MessageSent)
                         {
-                            List<string> mobilesToSend = HelperMethods.GetactiveUsers(Personnel, item.Priority);
+                            List<string> mobilesToSend = HelperMethods.GetActiveUsers(Personnel, item.Priority);
 
                             if (!string.IsNullOrEmpty(Personnel.GlobalPhoneNumber) && item.Priority >= Personnel.GlobalPriorityFrom && item.Priority <= Personnel.GlobalPriorityTo)
                             {

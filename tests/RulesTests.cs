@@ -90,8 +90,8 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector.Tests
             CultureInfo.CurrentCulture = new CultureInfo("en-US");
             try
             {
-                Assert.Equal(new[] { "07700900001", "07700900007" }, HelperMethods.GetactiveUsers(staff, 50));
-                Assert.Equal(new[] { "07700900002", "07700900007" }, HelperMethods.GetactiveUsers(staff, 60));
+                Assert.Equal(new[] { "07700900001", "07700900007" }, HelperMethods.GetActiveUsers(staff, 50));
+                Assert.Equal(new[] { "07700900002", "07700900007" }, HelperMethods.GetActiveUsers(staff, 60));
             }
             finally
             {
