@@ -93,10 +93,10 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                 //*******************Read the alarms active and check for new alarms one time *********//
             var alarms = HelperMethods.ReadEwsAlarmsActive(alarmsReader);
             //Convert these alarms and add them marked as already sent
-            Objects.Alarms CurrentHelper = ConvertAlarmsToJsonObjects(alarms, Alarms, true);
+            Objects.Alarms startupAlarms = ConvertAlarmsToJsonObjects(alarms, Alarms, true);
 
 
-            Alarms.AlarmsJson.AddRange(CurrentHelper.AlarmsJson);
+            Alarms.AlarmsJson.AddRange(startupAlarms.AlarmsJson);
 
             //******************************Start Timed Loop for the connector**************//
             while (!IsCancellationRequested)
@@ -105,9 +105,9 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
 
                 try
                 {
-                    var alarm2 = HelperMethods.ReadEwsAlarmsActive(alarmsReader);
-                    Objects.Alarms helper = ConvertAlarmsToJsonObjects(alarm2, Alarms, false);
-                    Alarms.AlarmsJson.AddRange(helper.AlarmsJson);
+                    var latestAlarms = HelperMethods.ReadEwsAlarmsActive(alarmsReader);
+                    Objects.Alarms newAlarms = ConvertAlarmsToJsonObjects(latestAlarms, Alarms, false);
+                    Alarms.AlarmsJson.AddRange(newAlarms.AlarmsJson);
 
                     foreach (var item in Alarms.AlarmsJson)
                     {
@@ -142,17 +142,17 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
 
                 try
                 {
-                    var temp = new TextMessage();
+                    var textMessage = new TextMessage();
                     do
                     {
-                        temp = HelperMethods.ReadMessages(SmsGatewayAddress, SmsGatewayUserName, SmsGatewayPassword);
-                        if (temp.Index != null)
+                        textMessage = HelperMethods.ReadMessages(SmsGatewayAddress, SmsGatewayUserName, SmsGatewayPassword);
+                        if (textMessage.Index != null)
                         {
-                            MessageReceiveHandler(temp, Alarms, client, EwsEndpoint);
+                            MessageReceiveHandler(textMessage, Alarms, client, EwsEndpoint);
 
                         }
                     }
-                    while (temp.Index != null);
+                    while (textMessage.Index != null);
 
                 }
                 catch (Exception e)
@@ -176,17 +176,16 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                 //It contains the Id of the alarms so we will use that id to 
                 //acknowledge the alarm
                 
-                string ID = text.Replace("ack", "").RemoveSpaces();
-                int Id = 0;
-                Int32.TryParse(ID, out Id);
-                var ack_Alarm = alarms.AlarmsJson.FirstOrDefault(x => x.AcknowledgeId == Id);
+                string idText = text.Replace("ack", "").RemoveSpaces();
+                int ackId = 0;
+                Int32.TryParse(idText, out ackId);
+                var ack_Alarm = alarms.AlarmsJson.FirstOrDefault(x => x.AcknowledgeId == ackId);
 
                 if (ack_Alarm != null && (message.Sender == Personnel.GlobalPhoneNumber || Personnel.UsersModel.Any(x => x.PhoneNumber == message.Sender)))
                 {
-                    string Id1 = ack_Alarm.Id;
-                    string[] alarm_to_ack_ids = { Id1 };
-                    var re = client.AcknowledgeAlarmEvents(endpoint, alarm_to_ack_ids);
-                    if (re.AcknowledgeAlarmEventsResults.First().Success)
+                    string[] alarm_to_ack_ids = { ack_Alarm.Id };
+                    var ackResult = client.AcknowledgeAlarmEvents(endpoint, alarm_to_ack_ids);
+                    if (ackResult.AcknowledgeAlarmEventsResults.First().Success)
                     {
                         HelperMethods.SendMessage(SmsGatewayAddress, SmsGatewayUserName, SmsGatewayPassword, "Alarm Acknowledged successfully", message.Sender.RemoveSpaces());
                         ack_Alarm.State = EwsAlarmStateEnum.Acknowledged;
@@ -195,13 +194,13 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                     else
                     {
                         HelperMethods.SendMessage(SmsGatewayAddress, SmsGatewayUserName, SmsGatewayPassword, "Failed to Acknowledged Alarm", message.Sender.RemoveSpaces());
-                        Logger.LogError(LogCategory.Processor, "User :" + message.Sender + " tried to acknowledge the alarm:" + ack_Alarm.Id + " , but acknowledgement failed due to:" + re.AcknowledgeAlarmEventsResults.First().Message);
+                        Logger.LogError(LogCategory.Processor, "User :" + message.Sender + " tried to acknowledge the alarm:" + ack_Alarm.Id + " , but acknowledgement failed due to:" + ackResult.AcknowledgeAlarmEventsResults.First().Message);
                     }
                 }
                 else
                 {
-                    HelperMethods.SendMessage(SmsGatewayAddress, SmsGatewayUserName, SmsGatewayPassword, "Could not ackonowledge ID:" + ID + " ,Alarm not found", message.Sender.RemoveSpaces());
-                    Logger.LogError(LogCategory.Processor, "User :" + message.Sender + " tried to acknowledge the alarm:" + ID + " , but acknowledgement failed as alarm not found");
+                    HelperMethods.SendMessage(SmsGatewayAddress, SmsGatewayUserName, SmsGatewayPassword, "Could not ackonowledge ID:" + idText + " ,Alarm not found", message.Sender.RemoveSpaces());
+                    Logger.LogError(LogCategory.Processor, "User :" + message.Sender + " tried to acknowledge the alarm:" + idText + " , but acknowledgement failed as alarm not found");
                 }
             }
 
@@ -209,8 +208,8 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
             {
                 //Get the number of minutes to stop alarms
                 string minutes = text.Replace("halt", "").RemoveSpaces();
-                double m_minutes = System.Convert.ToDouble(minutes);
-                var date = DateTime.Now.AddMinutes(m_minutes);
+                double minutesToHalt = System.Convert.ToDouble(minutes);
+                var date = DateTime.Now.AddMinutes(minutesToHalt);
 
                 foreach (var item in Personnel.UsersModel)
                 {
@@ -218,7 +217,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
                     {
                         item.MuteUntil = date;
                         SaveUserInfo(Personnel);
-                        HelperMethods.SendMessage(SmsGatewayAddress, SmsGatewayUserName, SmsGatewayPassword, "Alarms Halted for " + m_minutes + " minutes to this number", message.Sender.RemoveSpaces());
+                        HelperMethods.SendMessage(SmsGatewayAddress, SmsGatewayUserName, SmsGatewayPassword, "Alarms Halted for " + minutesToHalt + " minutes to this number", message.Sender.RemoveSpaces());
                         break;
                     }
                 }
@@ -258,18 +257,18 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
             else if (text.Contains("all"))
             {
                 //return all alarms currenlty active
-                var resposne = alarms.AlarmsJson.FindAll(x => x.State == EwsAlarmStateEnum.Active);
-                Logger.LogInfo(LogCategory.Processor, "User :" + message.Sender + "Requested to receive all current Active alarms, Total alarms:" + resposne.Count);
-                if (resposne.Count > 5)
+                var activeAlarms = alarms.AlarmsJson.FindAll(x => x.State == EwsAlarmStateEnum.Active);
+                Logger.LogInfo(LogCategory.Processor, "User :" + message.Sender + "Requested to receive all current Active alarms, Total alarms:" + activeAlarms.Count);
+                if (activeAlarms.Count > 5)
                 {
-                    if (HelperMethods.SendMessage(SmsGatewayAddress, SmsGatewayUserName, SmsGatewayPassword, "There are currently " + resposne.Count + " Active alarms do you wish to receieve them all? please reply YES to Confirm.", message.Sender.RemoveSpaces()))
+                    if (HelperMethods.SendMessage(SmsGatewayAddress, SmsGatewayUserName, SmsGatewayPassword, "There are currently " + activeAlarms.Count + " Active alarms do you wish to receieve them all? please reply YES to Confirm.", message.Sender.RemoveSpaces()))
                     {
-                        Logger.LogInfo(LogCategory.Processor, "User :" + message.Sender + "Informed there are currently:" + resposne.Count + " Do they wish to receieve them all ? reply with yes to receieve");
+                        Logger.LogInfo(LogCategory.Processor, "User :" + message.Sender + "Informed there are currently:" + activeAlarms.Count + " Do they wish to receieve them all ? reply with yes to receieve");
                     }
                 }
                 else
                 {
-                    foreach (var item in resposne)
+                    foreach (var item in activeAlarms)
                     {
                         AlarmSendHandler(item, message.Sender.RemoveSpaces());
                     }
@@ -278,9 +277,9 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
 
             else if(text.ToLower().Contains("yes"))
             {
-                var resposne = alarms.AlarmsJson.FindAll(x => x.State == EwsAlarmStateEnum.Active);
-                Logger.LogInfo(LogCategory.Processor, "User :" + message.Sender + "Confirmed yes to receiving all current Active alarms, Total alarms:" + resposne.Count);
-                foreach (var item in resposne)
+                var activeAlarms = alarms.AlarmsJson.FindAll(x => x.State == EwsAlarmStateEnum.Active);
+                Logger.LogInfo(LogCategory.Processor, "User :" + message.Sender + "Confirmed yes to receiving all current Active alarms, Total alarms:" + activeAlarms.Count);
+                foreach (var item in activeAlarms)
                 {
                     AlarmSendHandler(item, message.Sender.RemoveSpaces());
                 }
