@@ -21,9 +21,7 @@ namespace BRARETIA.TeltonikaSMSAlarmConnector
             JavaScriptSerializer SerializeData = new JavaScriptSerializer();
             if (!string.IsNullOrEmpty(AlarmsJSON))
             {
-                var ThisItem = SerializeData.Deserialize<Alarms>(AlarmsJSON);
-
-                return ThisItem;
+                return SerializeData.Deserialize<Alarms>(AlarmsJSON);
             }
             return null;
 
